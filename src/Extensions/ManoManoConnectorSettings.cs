@@ -1,0 +1,17 @@
+namespace MelveVo.Plugin.Misc.ManoManoConnector
+{
+    public enum NewProductAdjustment
+    {
+        CreateNew,
+        UseOneVirtualProduct,
+        None
+    }
+
+    public enum ProductKey
+    {
+        Id,
+        Sku,
+        ManufacturerPartNumber,
+        Gtin
+    }
+}

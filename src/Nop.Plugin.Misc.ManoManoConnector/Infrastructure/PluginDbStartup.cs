@@ -1,0 +1,28 @@
+using MelveVo.Plugin.Misc.ManoManoConnector.Data;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
+using Nop.Web.Framework.Infrastructure.Extensions;
+
+namespace MelveVo.Plugin.Misc.ManoManoConnector.Infrastructure
+{
+    public class PluginDbStartup : INopStartup
+    {
+        public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
+        {
+            //add object context
+            services.AddDbContext<ManoManoConnectorObjectContext>(optionsBuilder =>
+            {
+                optionsBuilder.UseSqlServerWithLazyLoading(services);
+            });
+        }
+
+        public void Configure(IApplicationBuilder application)
+        {
+        }
+
+        public int Order => 11;
+    }
+}
