@@ -177,6 +177,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Controllers
             _settingService.SaveSetting(manoManoSettings, x => x.LastUpdated, 0, false);
             _settingService.SaveSetting(manoManoSettings, x => x.VirtualEmailAddress, 0,false);
             _settingService.SaveSetting(manoManoSettings, x => x.SendTrackNumber, 0,false);
+            _settingService.SaveSetting(manoManoSettings, x => x.NotImportProducts, 0, false);
 
 
             _settingService.SaveSettingOverridablePerStore(manoManoSettings, x => x.Enabled, model.Enabled_OverrideForStore, storeScope, false);
@@ -222,7 +223,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Controllers
                 return AccessDeniedView();
             try
             {
-                var task = _scheduleTaskService.GetTaskByType("MelveVo.Narvalo.Services.AddProductsFromManoMano");
+                var task = _scheduleTaskService.GetTaskByType(ManoManoConnectorDefaults.TaskType);
                 if (task == null)
                     throw new Exception("Schedule task cannot be loaded");
 

@@ -1086,7 +1086,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 
 					order.OrderNotes.Add(new OrderNote
 					{
-						Note = $"Manomano Order ID {manomanoOrder.order_ref} added ok",
+						Note = $"{ORDER_NOTE_TRANSACTION_ID}{manomanoOrder.order_ref}",
 						DisplayToCustomer = false,
 						CreatedOnUtc = DateTime.UtcNow
 					});
@@ -1534,11 +1534,11 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				return false;
 
 			var orderNoteTransaction = order.OrderNotes.FirstOrDefault(n =>
-			n.Note.Contains("ManoMano Order Refuse Ref"));
+			n.Note.Contains(ORDER_NOTE_TRANSACTION_ID));
 			if (orderNoteTransaction == null)
 				return false;
 
-			var orderRef = orderNoteTransaction.Note.Substring("ManoMano Order Refuse Ref".Length);
+			var orderRef = orderNoteTransaction.Note.Substring(ORDER_NOTE_TRANSACTION_ID.Length);
 			if (string.IsNullOrWhiteSpace(orderRef))
 				return false;
 
@@ -1565,11 +1565,11 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				return false;
 
 			var orderNoteTransaction = order.OrderNotes.FirstOrDefault(n =>
-			n.Note.Contains("ManoMano Order Refund Ref"));
+			n.Note.Contains(ORDER_NOTE_TRANSACTION_ID));
 			if (orderNoteTransaction == null)
 				return false;
 
-			var orderRef = orderNoteTransaction.Note.Substring("ManoMano Order Refund Ref".Length);
+			var orderRef = orderNoteTransaction.Note.Substring(ORDER_NOTE_TRANSACTION_ID.Length);
 			if (string.IsNullOrWhiteSpace(orderRef))
 				return false;
 

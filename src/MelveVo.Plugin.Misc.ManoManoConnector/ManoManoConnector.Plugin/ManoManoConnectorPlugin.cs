@@ -36,7 +36,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector
 
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/ManoManoConnector/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/ManoManoSettings/Configure";
         }
 
         public override void Install()

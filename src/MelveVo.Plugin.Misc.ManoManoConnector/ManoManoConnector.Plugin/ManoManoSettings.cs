@@ -3,14 +3,6 @@ using Nop.Core.Configuration;
 
 namespace MelveVo.Plugin.Misc.ManoManoConnector
 {
-    public enum NewProductAdjustment
-    {
-        DoNothing = 0,
-        CreateNew = 1,
-        MakeUnpublished = 2,
-        MakeUnavailable = 3
-    }
-
     public class ManoManoSettings : ISettings
     {
         public bool Enabled { get; set; }

@@ -1,0 +1,7 @@
+namespace MelveVo.Plugin.Misc.ManoManoConnector.Domain
+{
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public class contentOrderRelay
+    {
+    }
+}
