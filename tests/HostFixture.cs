@@ -83,13 +83,15 @@ public class HostFixture : IDisposable
         $"<shipping_price>5.00</shipping_price>{Address("billing_address", email)}{Address("shipping_address", "")}<products>{products}</products></order>";
 
     /// <summary>
-    /// Places orders at ManoMano after the last sync, then runs the sync with "Run now"
+    /// Places orders at ManoMano after the last sync, then runs the sync with "Run now" a second later
+    /// (ManoMano's times are to the second)
     /// </summary>
     public string PlaceAndRun(params string[] orders)
     {
         Thread.Sleep(1100);
         Settings(s => s.LastUpdated = DateTime.UtcNow);
         ManoManoClient.PostAsync("/orders", new StringContent($"<content><datas>{string.Concat(orders)}</datas></content>")).Wait();
+        Thread.Sleep(1100);
         return Post("/Admin/ManoManoSettings/ManualRunTask");
     }
 

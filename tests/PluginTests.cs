@@ -2,6 +2,9 @@ using MelveVo.Plugin.Misc.ManoManoConnector;
 using MelveVo.Plugin.Misc.ManoManoConnector.Logger;
 using MelveVo.Plugin.Misc.ManoManoConnector.Services;
 using System.Text.Json;
+using MelveVo.Plugin.Misc.ManoManoConnector.Data;
+using Nop.Core.Data;
+using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Tasks;
 using Nop.Services.Localization;
 using Nop.Services.Tasks;
@@ -67,6 +70,12 @@ public class PluginTests(HostFixture host) : IClassFixture<HostFixture>
         Every(1);
         Thread.Sleep(2500);
         Assert.Equal(29.90m, host.StoreOrder("S1").GetProperty("orderTotal").GetDecimal());
+
+        // a failing sync (its table gone) is logged, not thrown
+        host.Settings(s => s.SendTrackNumber = true);
+        host.Scope(() => { R<ManoManoConnectorObjectContext>().Uninstall(); return 0; });
+        Assert.Contains("\"result\":true", host.Post("/Admin/ManoManoSettings/ManualRunTask"));
+        Assert.True(host.Scope(() => R<IRepository<Log>>().Table.Any(l => l.ShortMessage == "ManoMano synchronization failed")));
         host.Post("/Admin/Plugin/Uninstall?systemName=Misc.ManoManoConnector");
     }
 }
