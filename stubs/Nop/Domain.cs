@@ -331,14 +331,12 @@ namespace Nop.Core.Domain.Orders
 
     public class OrderRefundedEvent
     {
-        public OrderRefundedEvent(Order order, decimal amount)
+        public OrderRefundedEvent(Order order)
         {
             this.Order = order;
-            this.Amount = amount;
         }
 
         public Order Order { get; }
-        public decimal Amount { get; }
     }
 
     public class ShoppingCartSettings : ISettings

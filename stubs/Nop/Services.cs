@@ -440,7 +440,7 @@ namespace Nop.Services.Logging
 {
     public interface ILogger
     {
-        void Error(string message, Exception exception = null, Customer customer = null);
+        void Error(string message, Exception exception = null);
     }
 
     public partial class Logger : ILogger
@@ -452,7 +452,7 @@ namespace Nop.Services.Logging
             this._logRepository = logRepository;
         }
 
-        public virtual void Error(string message, Exception exception = null, Customer customer = null)
+        public virtual void Error(string message, Exception exception = null)
         {
             this._logRepository.Insert(new Log { ShortMessage = message, FullMessage = exception?.ToString() ?? "", CreatedOnUtc = DateTime.UtcNow });
         }
@@ -588,13 +588,12 @@ namespace Nop.Services.Security
 {
     public class PermissionRecord
     {
-        public string Name { get; set; }
         public string SystemName { get; set; }
     }
 
     public static class StandardPermissionProvider
     {
-        public static readonly PermissionRecord ManageSettings = new PermissionRecord { Name = "Admin area. Manage Settings", SystemName = "ManageSettings" };
+        public static readonly PermissionRecord ManageSettings = new PermissionRecord { SystemName = "ManageSettings" };
     }
 
     public interface IPermissionService

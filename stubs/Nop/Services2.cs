@@ -195,7 +195,6 @@ namespace Nop.Services.Plugins
     /// </summary>
     public class PluginDescriptor
     {
-        public string Group { get; set; }
         public string FriendlyName { get; set; }
         public string SystemName { get; set; }
         public string Version { get; set; }
