@@ -579,7 +579,7 @@ namespace Nop.Services.Orders
         /// </summary>
         public virtual string GenerateOrderCustomNumber(Order order)
         {
-            return "{ID}".Replace("{ID}", order.Id.ToString());
+            return order.Id.ToString();
         }
     }
 }

@@ -66,7 +66,14 @@ namespace Nop.Web.Framework
         /// <summary>
         /// Store scope of the admin's settings pages: 0 (all stores) while there is a single store
         /// </summary>
-        public virtual int ActiveStoreScopeConfiguration => this._storeService.GetAllStores().Count < 2 ? 0 : this._storeService.GetAllStores().First().Id;
+        public virtual int ActiveStoreScopeConfiguration
+        {
+            get
+            {
+                var stores = this._storeService.GetAllStores();
+                return stores.Count < 2 ? 0 : stores.First().Id;
+            }
+        }
     }
 }
 
