@@ -89,7 +89,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Data
 
             if (!string.IsNullOrWhiteSpace(script))
             {
-                InstallSchema(script);
+                InstallSchemaFiles(script);
             }
 
             UnInstallData();

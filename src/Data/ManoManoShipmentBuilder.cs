@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Data
         /// <param name="table">Create table expression builder</param>
         public override void MapEntity(CreateTableExpressionBuilder table)
         {
-            table.WithColumn(nameof(ManoManoShipment.OrderNameId)).AsInt32().NotNullable();
+            table.WithColumn(nameof(ManoManoShipment.ShipmentId)).AsInt32().NotNullable();
         }
 
         #endregion
