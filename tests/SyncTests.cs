@@ -5,6 +5,7 @@ using MelveVo.Plugin.Misc.ManoManoConnector.Services;
 using Nop.Core.Data;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Stores;
 using Nop.Services.Catalog;
 using Nop.Services.Orders;
 using static ManoManoConnector.Tests.HostFixture;
@@ -58,6 +59,7 @@ public class SyncTests : IClassFixture<HostFixture>
     public void ImportMakesStoreOrdersOnceWithCustomersAddressesItemsTotalsAndNote()
     {
         var stocked = Insert(new Product { Name = "Stocked", Sku = "STOCK-1", ManageInventoryMethod = ManageInventoryMethod.ManageStock, StockQuantity = 10 });
+        var placed = DateTime.UtcNow;
         Assert.Contains("\"result\":true", host.PlaceAndRun(Order("I1", "i1@example.com"), Order("I2", "", Product("STOCK-1", "3"))));
 
         var first = host.StoreOrder("I1");
@@ -81,6 +83,11 @@ public class SyncTests : IClassFixture<HostFixture>
 
         // the orders placed before the last sync are not imported again
         var count = host.Orders().Length;
+        host.Post("/Admin/ManoManoSettings/ManualRunTask");
+        Assert.Equal(count, host.Orders().Length);
+
+        // nor when they are fetched again: the import finds them by their note
+        host.Settings(s => s.LastUpdated = placed);
         host.Post("/Admin/ManoManoSettings/ManualRunTask");
         Assert.Equal(count, host.Orders().Length);
     }
@@ -139,6 +146,10 @@ public class SyncTests : IClassFixture<HostFixture>
         Assert.Equal("Refunded", host.StoreOrder("T2").GetProperty("paymentStatus").GetString());
         Assert.Equal(("Paid", "Shipped"), (host.StoreOrder("T3").GetProperty("paymentStatus").GetString(), host.StoreOrder("T3").GetProperty("shippingStatus").GetString()));
         Assert.Throws<InvalidOperationException>(() => host.StoreOrder("T4"));
+
+        // an imported order cancelled at ManoMano is cancelled in the store
+        host.PlaceAndRun(Order("T1", status: "canceled"));
+        Assert.Equal(("Cancelled", "Refunded"), (host.StoreOrder("T1").GetProperty("orderStatus").GetString(), host.StoreOrder("T1").GetProperty("paymentStatus").GetString()));
     }
 
     [Fact]
@@ -159,6 +170,12 @@ public class SyncTests : IClassFixture<HostFixture>
         host.Post($"/Admin/Order/Ship?id={Id(host.StoreOrder("A1"))}&trackingNumber=TRK-A");
         Assert.Empty(host.Scope(() => R<IManoManoConnectorService>().GetManoManoShipments()));
 
+        // an accept that ManoMano refuses is tried again at the next sync
+        Reset(s => (s.SendTrackNumber, s.Password) = (false, "wrong"));
+        host.Post("/Admin/ManoManoSettings/ManualRunTask");
+        Assert.Equal(["ManoManoOrderId=A1"], Notes(host.StoreOrder("A1")));
+
+        Reset(s => s.SendTrackNumber = false);
         host.Post("/Admin/ManoManoSettings/ManualRunTask");
         host.Post("/Admin/ManoManoSettings/ManualRunTask");
         Assert.Equal("accepted", (string)host.ManoManoOrder("A1").Element("status"));
@@ -174,9 +191,19 @@ public class SyncTests : IClassFixture<HostFixture>
         host.Post($"/Admin/Order/Ship?id={Id(order)}&trackingNumber=TRK-S");
         Assert.Single(host.Scope(() => R<IManoManoConnectorService>().GetManoManoShipments()));
 
+        // a tracking that ManoMano refuses stays queued
+        Reset(s => s.Password = "wrong");
         host.Post("/Admin/ManoManoSettings/ManualRunTask");
+        Assert.Single(host.Scope(() => R<IManoManoConnectorService>().GetManoManoShipments()));
+
+        // the order of a second store is sent with that store
+        Reset();
+        var store = Insert(new Store { Name = "Second", Url = "http://second/" });
+        host.Scope(() => { var o = R<IOrderService>().GetOrderById(Id(order)); o.StoreId = store.Id; R<IOrderService>().UpdateOrder(o); return o; });
+        host.Post("/Admin/ManoManoSettings/ManualRunTask");
+        host.Scope(() => { R<IRepository<Store>>().Delete(R<IRepository<Store>>().GetById(store.Id)); return store; });
         var shipping = host.ManoManoOrder("S1").Element("shipping").Elements().ToDictionary(p => (string)p.Attribute("name"), p => p.Value);
-        Assert.Equal(("TRK-S", "http://track/", "Colissimo", Items(order).Single().GetProperty("productId").GetInt32().ToString(), "2", DateTime.UtcNow.ToString("yyyy-MM-dd")),
+        Assert.Equal(("TRK-S", "http://track/", "Colissimo", "SKU-1", "2", DateTime.UtcNow.ToString("yyyy-MM-dd")),
             (shipping["tracking_code"], shipping["tracking_url"], shipping["carrier"], shipping["products[1][reference_sku]"], shipping["products[1][reference_quantity]"], shipping["shipped_at"]));
         Assert.Contains("Tracking Update to Manomano OK", Notes(host.StoreOrder("S1")));
         Assert.Empty(host.Scope(() => R<IManoManoConnectorService>().GetManoManoShipments()));

@@ -209,6 +209,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				return true;
 			}
 			
+			var failedShipmentIds = new List<int>();
 			foreach (var shipment in shipments)
 			{
 				if(shipment.ShippedDateUtc.HasValue == true &&
@@ -255,7 +256,22 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 									var orderItem = order.OrderItems.FirstOrDefault(o => o.Id == si.OrderItemId);
 									if (orderItem != null)
 									{
-										var productKeyString = orderItem.ProductId;
+										var combination = this._productAttributeCombination.Table.FirstOrDefault(c => c.ProductId == orderItem.ProductId && c.AttributesXml == orderItem.AttributesXml);
+										var productKeyString = orderItem.ProductId.ToString();
+										switch (manoManoSettings.ProductKey)
+										{
+											case ProductKey.Sku:
+												productKeyString = combination?.Sku ?? orderItem.Product.Sku;
+												break;
+											case ProductKey.ManufacturerPartNumber:
+												productKeyString = combination?.ManufacturerPartNumber ?? orderItem.Product.ManufacturerPartNumber;
+												break;
+											case ProductKey.Gtin:
+												productKeyString = combination?.Gtin ?? orderItem.Product.Gtin;
+												break;
+										}
+										if (string.IsNullOrWhiteSpace(productKeyString))
+											productKeyString = orderItem.Product.Sku;
 										trackOrderingInfo.Append($"&products[{itemNo}][reference_sku]={productKeyString}");
 									}
 									trackOrderingInfo.Append($"&products[{itemNo}][reference_quantity]={si.Quantity}");
@@ -274,6 +290,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 									if (this.showDebugInfo)
 										this.Log(msg);
 									this.LogAndWriteToLog(msg);
+									failedShipmentIds.Add(shipment.Id);
 								}
 								else
 								{
@@ -297,12 +314,16 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				var shipment = shipments.FirstOrDefault(es => es.Id == manomanoShipment.ShipmentId);
 				if (shipment != null)
 				{
+					// the shipment of another store is processed with that store
+					if (shipment.Order != null && shipment.Order.StoreId != store.Id)
+						continue;
 					if (shipment.CreatedOnUtc.AddDays(10) > DateTime.UtcNow)
 					{
 						if (!shipment.ShippedDateUtc.HasValue ||
-							string.IsNullOrWhiteSpace(shipment.TrackingNumber))
+							string.IsNullOrWhiteSpace(shipment.TrackingNumber) ||
+							failedShipmentIds.Contains(shipment.Id))
 						{
-							// the shipment is not yet processed locally
+							// the shipment is not yet processed locally, or ManoMano did not take its tracking yet
 							continue;
 						}
 					}
@@ -363,6 +384,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					if (this.showDebugInfo)
 						this.Log(msg);
 					this.LogAndWriteToLog(msg);
+					continue;
 				}
 
 				order.OrderNotes.Add(new OrderNote
@@ -775,6 +797,11 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 							{
 								this._genericAttributeService.SaveAttribute<bool>(existOrder, "ManoManoOrderProcessed", true);
 							}
+							if (orderCancelled)
+								existOrder.OrderStatus = orderStatus;
+							if (existOrder.PaymentStatus != paymentStatus && paymentStatus == PaymentStatus.Refunded)
+								existOrder.PaymentStatus = paymentStatus;
+							this._orderService.UpdateOrder(existOrder);
 						}
 						continue;
 					}
@@ -1141,23 +1168,21 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 						if (connectionClosed)
 							connection.Open();
 
-						var command = dbContext.Database.GetDbConnection().CreateCommand();
+						using var command = dbContext.Database.GetDbConnection().CreateCommand();
 
 						var parameterNames = new List<string>();
 						for (var index = 0; index < manomanoOrderIds.Count; index++)
 						{
 							var parameter = command.CreateParameter();
 							parameter.ParameterName = "@p" + index;
-							parameter.Value = (object)manomanoOrderIds[index] ?? DBNull.Value;
+							parameter.Value = ORDER_NOTE_TRANSACTION_ID + manomanoOrderIds[index];
 							command.Parameters.Add(parameter);
 							parameterNames.Add(parameter.ParameterName);
 						}
 
-						var sql = "select distinct ob.OrderId as OrderId, ob.FieldValue as FieldValue" +
-								" FROM OrderBinding AS ob, Product AS p, \"NopPortNumProduct\" AS \"n\" " +
-								" WHERE \"n\".\"NopProduct_Id\" = p.\"Id\" AND " +
-								"(ob.\"FieldValue\" = (CAST(\"n\".\"NumProduct\" AS TEXT)) or ob.\"FieldValue\" = n.\"NumProduct\")" +
-								" and ob.\"OrderId\" in(" + string.Join(",", parameterNames) + ")";
+						var sql = "select distinct ob.OrderId as OrderId, ob.Note as FieldValue" +
+								" FROM OrderNote AS ob" +
+								" WHERE ob.\"Note\" in(" + string.Join(",", parameterNames) + ")";
 
 						command.CommandText = sql;
 						command.CommandType = CommandType.Text;
@@ -1168,7 +1193,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 								manomanoOrderNopOrders.Add(new ManoManoToNopOrder
 								{
 									OrderId = Convert.ToInt32(reader["OrderId"]),
-									ManoManoOrderId = reader["FieldValue"].ToString()
+									ManoManoOrderId = reader["FieldValue"].ToString().Substring(ORDER_NOTE_TRANSACTION_ID.Length)
 								});
 							}
 						}
@@ -1177,7 +1202,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					{
 						if (this.showDebugInfo)
 							msg.AppendLine("Error: GetManoManoToManoManoMappingsForOrdersList: " + exc.Message);
-						manomanoOrderNopOrders = new List<ManoManoToNopOrder>();
+						throw;
 					}
 				}
 				finally
@@ -1188,12 +1213,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 
 				if (manomanoOrderNopOrders.Any())
 				{
-					var sql3 = @"SELECT * FROM""Order"" AS o,OrderItem AS oi,Product AS p ," + "\"NopPortNumProduct\"" + @" AS ""n"" 
-								WHERE o.""Id"" = oi.""OrderId"" AND oi.""ProductId"" = p.""Id"" AND ""n"".""NopProduct_Id"" = p.""Id"" 
-										AND (
-									(CAST(""n"".""MagentoEntity_Id"" AS TEXT)) = ob.""FieldValue""" +
-									" or \"n\".\"MagentoEntity_Id\" = ob.\"FieldValue\")" +
-									" and ob.OrderId in(" + string.Join<int>(",", manomanoOrderNopOrders.Select(o => o.OrderId).ToArray()) + ");";
+					var sql3 = @"SELECT o.* FROM""Order"" AS o" +
+									" WHERE o.\"Id\" in(" + string.Join<int>(",", manomanoOrderNopOrders.Select(o => o.OrderId).ToArray()) + ");";
 
 					var orders = this._dbContext.EntityFromSql<Order>(sql3).ToList();
 
@@ -1217,7 +1238,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			{
 				if (this.showDebugInfo)
 					msg.AppendLine("Error: GetManoManoToManoManoMappingsForOrdersList: " + exc.Message);
-				nopOrderDic = new Dictionary<string, Order>();
+				throw;
 			}
 
 			if (this.showDebugInfo)
@@ -1290,11 +1311,13 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				Address1 = street,
 				Address2 = street2,
 				Country = nopCountry,
+				CountryId = nopCountry?.Id,
 				ZipPostalCode = manomanoAddress.zipcode,
 				FirstName = manomanoAddress.firstname,
 				LastName = manomanoAddress.lastname,
 
 				StateProvince = nopState,
+				StateProvinceId = nopState?.Id,
 				Company = manomanoAddress.company
 			};
 
@@ -1314,6 +1337,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				return existAddress;
 
 			this._addressService.InsertAddress(nopAddress);
+			customer.Addresses.Add(nopAddress);
+			this._customerService.UpdateCustomer(customer);
 
 			return nopAddress;
 		}
@@ -1420,6 +1445,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					orderSubTotalExclTaxValue = orderSubTotalExclTaxValue + priceExclTax;
 					orderTaxTotal = orderTaxTotal + priceInclTax - priceExclTax;
 				}
+				else
+					orderSubTotalExclTaxValue = orderSubTotalExclTaxValue + Math.Round(priceInclTaxValue * quantitytValue, 2);
 
 				if (!string.IsNullOrWhiteSpace(orderItem.shipping_vat_rate) && shippingTaxValue == decimal.Zero)
 				{
