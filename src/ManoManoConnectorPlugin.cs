@@ -55,13 +55,13 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector
             _settingService.SaveSetting(settings);
             EngineContext.Current.Resolve<ManoManoConnectorObjectContext>().Install();
 
-            if (_scheduleTaskService.GetTaskByType("MelveVo.Plugin.Misc.ManoManoConnector.ManoManoConnectorTask") == null)
+            if (_scheduleTaskService.GetTaskByType(ManoManoConnectorDefaults.TaskType) == null)
             {
                 _scheduleTaskService.InsertTask(new ScheduleTask
                 {
                     Name = "Mano Connect task",
                     Seconds = 3600,
-                    Type = "MelveVo.Plugin.Misc.ManoManoConnector.ManoManoConnectorTask",
+                    Type = ManoManoConnectorDefaults.TaskType,
                     Enabled = true,
                     StopOnError = false
                 });
@@ -74,7 +74,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector
 
         public override void Uninstall()
         {
-            var aScheduledTask = _scheduleTaskService.GetTaskByType("MelveVo.Plugin.Misc.ManoManoConnector.ManoManoConnectorTask");
+            var aScheduledTask = _scheduleTaskService.GetTaskByType(ManoManoConnectorDefaults.TaskType);
             if (aScheduledTask != null)
             {
                 _scheduleTaskService.DeleteTask(aScheduledTask);

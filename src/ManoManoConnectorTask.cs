@@ -31,8 +31,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector
                 if (!settings.Enabled)
                     return;
 
-                var _synchronizationService = EngineContext.Current.Resolve<IManoManoConnectorService>();
-                _synchronizationService.Sync();
+                var synchronizationService = EngineContext.Current.Resolve<IManoManoConnectorService>();
+                synchronizationService.Sync();
             }
             catch (Exception ex)
             {

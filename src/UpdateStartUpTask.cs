@@ -14,27 +14,27 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector
     {
         public void Execute()
         {
-            IPluginService _pluginService = EngineContext.Current.Resolve<IPluginService>();
-            var pluginDescriptor = _pluginService.GetPluginDescriptorBySystemName<IPlugin>(PluginLog.SystemName);
+            IPluginService pluginService = EngineContext.Current.Resolve<IPluginService>();
+            var pluginDescriptor = pluginService.GetPluginDescriptorBySystemName<IPlugin>(PluginLog.SystemName);
             if (pluginDescriptor == null || !pluginDescriptor.Installed) return;
 
-            ISettingService _settingService = EngineContext.Current.Resolve<ISettingService>();
+            ISettingService settingService = EngineContext.Current.Resolve<ISettingService>();
             EngineContext.Current.Resolve<ManoManoConnectorObjectContext>();
 
             // Since Nop CE 4.10 , task type should be fully qualified name without Nop.Plugin.
-            IScheduleTaskService _scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
-            var aScheduledTask = _scheduleTaskService.GetTaskByType("MelveVo.Plugin.Misc.ManoManoConnector.ManoManoConnectorTask");
+            IScheduleTaskService scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
+            var aScheduledTask = scheduleTaskService.GetTaskByType(ManoManoConnectorDefaults.TaskType);
             if (aScheduledTask != null)
             {
-                aScheduledTask.Type = "MelveVo.Plugin.Misc.ManoManoConnector.ManoManoConnectorTask";
-                _scheduleTaskService.UpdateTask(aScheduledTask);
+                aScheduledTask.Type = ManoManoConnectorDefaults.TaskType;
+                scheduleTaskService.UpdateTask(aScheduledTask);
             }
 
             var settings = EngineContext.Current.Resolve<ManoManoSettings>();
             if (settings.Version < PluginLog.Version)
             {
                 settings.Version = PluginLog.Version;
-                _settingService.SaveSetting(settings);
+                settingService.SaveSetting(settings);
             }
         }
 

@@ -55,8 +55,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Controllers
             this._storeContext = storeContext;
             this._pluginValidator = pluginValidator;
 
-            var ManoManoSettings = _settingService.LoadSetting<ManoManoSettings>(0);
-            this.BolShowDebugInfo = ManoManoSettings.showDebugInfo;
+            var manoManoSettings = _settingService.LoadSetting<ManoManoSettings>(0);
+            this.BolShowDebugInfo = manoManoSettings.showDebugInfo;
             ZENDATRALogger = new ZENDATRALogger(this.BolShowDebugInfo);
         }
 
@@ -111,30 +111,30 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Controllers
             installLocaleResources.Update();
             //load settings for a chosen store scope
             var storeScope = _storeContext.ActiveStoreScopeConfiguration;
-            var ManoManoSettings = _settingService.LoadSetting<ManoManoSettings>(storeScope);
-            var model = ManoManoSettings.ToSettingsModel<ManoManoSettingsModel>();
+            var manoManoSettings = _settingService.LoadSetting<ManoManoSettings>(storeScope);
+            var model = manoManoSettings.ToSettingsModel<ManoManoSettingsModel>();
             model.ActiveStoreScopeConfiguration = storeScope;
             model.IsRegisted = _pluginValidator.IsRegisted;
             model.StoreUrl = _pluginValidator.StoreUrl;
             foreach (NewProductAdjustment rl in Enum.GetValues(typeof(NewProductAdjustment)))
             {
-                model.AvailableNewProducts.Add(new SelectListItem { Text = CommonHelper.ConvertEnum(rl.ToString()), Value = rl.ToString(), Selected = rl == ManoManoSettings.NewProduct });
+                model.AvailableNewProducts.Add(new SelectListItem { Text = CommonHelper.ConvertEnum(rl.ToString()), Value = rl.ToString(), Selected = rl == manoManoSettings.NewProduct });
             }
 
             foreach (ProductKey rl in Enum.GetValues(typeof(ProductKey)))
             {
-                model.AvailableProductKeys.Add(new SelectListItem { Text = CommonHelper.ConvertEnum(rl.ToString()), Value = rl.ToString(), Selected = rl == ManoManoSettings.ProductKey });
+                model.AvailableProductKeys.Add(new SelectListItem { Text = CommonHelper.ConvertEnum(rl.ToString()), Value = rl.ToString(), Selected = rl == manoManoSettings.ProductKey });
             }
 
 
             if (storeScope > 0)
             {
-                model.Enabled_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.Enabled, storeScope);
-                model.Login_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.Login, storeScope);
-                model.Password_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.Password, storeScope);
-                model.UseSandbox_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.UseSandbox, storeScope);
-                model.TrackingUrl_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.TrackingUrl, storeScope);
-                model.ProductKey_OverrideForStore = _settingService.SettingExists(ManoManoSettings, x => x.ProductKey, storeScope);
+                model.Enabled_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.Enabled, storeScope);
+                model.Login_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.Login, storeScope);
+                model.Password_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.Password, storeScope);
+                model.UseSandbox_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.UseSandbox, storeScope);
+                model.TrackingUrl_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.TrackingUrl, storeScope);
+                model.ProductKey_OverrideForStore = _settingService.SettingExists(manoManoSettings, x => x.ProductKey, storeScope);
             }
             CheckLicense();
             return View(GetViewPath("Configure"), model);

@@ -97,8 +97,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Data
 
         public void Update(int version)
         {
-            var _installLocaleResources = new InstallLocaleResources(PluginLog.Folder + "/Localizations.xml", false);
-            _installLocaleResources.Update();
+            var installLocaleResources = new InstallLocaleResources(PluginLog.Folder + "/Localizations.xml", false);
+            installLocaleResources.Update();
 
             switch (version)
             {

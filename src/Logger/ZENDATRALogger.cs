@@ -16,8 +16,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Logger
             _systemName = _systemName.Replace(" ", "");
             if (_systemName.Length == 0)
                 _systemName = "NoNameLog";
-            var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
-            _logFilePath = _fileProvider.MapPath("~/App_Data/" + _systemName + ".txt");
+            var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+            _logFilePath = fileProvider.MapPath("~/App_Data/" + _systemName + ".txt");
         }
 
         public void LogMessage(string message)
