@@ -20,13 +20,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Extensions
 
             var repository = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
 
-            var varienProduct =
-                repository.Table
+            return repository.Table
                     .OrderBy(p => p.Id)
                     .Where(p => p.ManufacturerPartNumber == manufacturerPartNumber)
                     .FirstOrDefault();
-
-            return varienProduct;
         }
 
         public static ProductAttributeCombination GetProductAttributeCombinationByGtin(this IProductAttributeService productAttributeService, string gtin)
@@ -38,13 +35,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Extensions
 
             var repository = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
 
-            var varienProduct =
-                repository.Table
+            return repository.Table
                     .OrderBy(p => p.Id)
                     .Where(p => p.Gtin == gtin)
                     .FirstOrDefault();
-
-            return varienProduct;
         }
 
 

@@ -19,13 +19,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Extensions
 
             var repository = EngineContext.Current.Resolve<IRepository<Product>>();
 
-            var varienProduct =
-                repository.Table
+            return repository.Table
                     .OrderBy(p => p.Id)
                     .Where(p => !p.Deleted && p.ManufacturerPartNumber == manufacturerPartNumber)
                     .FirstOrDefault();
-
-            return varienProduct;
         }
 
         public static Product GetProductByGtin(this IProductService productService, string gtin)
@@ -38,13 +35,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Extensions
 
             var repository = EngineContext.Current.Resolve<IRepository<Product>>();
 
-            var varienProduct =
-                repository.Table
+            return repository.Table
                     .OrderBy(p => p.Id)
                     .Where(p => !p.Deleted && p.Gtin == gtin)
                     .FirstOrDefault();
-
-            return varienProduct;
         }
     }
 }
