@@ -196,7 +196,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			if (this.showDebugInfo)
 				this.Log($"Store: {store.Id} Last Updated: {manoManoSettings.LastUpdated} Shipment Keys: {string.Join(",", shipmentKeys)}");
 
-			var shipments = this._shipmentService.GetShipmentsByIds(shipmentKeys.ToArray());
+			var shipments = this._shipmentService.GetShipmentsByIds(shipmentKeys);
 
 			if (!shipments.Any())
 			{
@@ -222,8 +222,8 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 								n.Note.Contains(ORDER_NOTE_TRANSACTION_ID));
 						if (orderNoteTransaction != null)
 						{
-							var manomasOrderId = orderNoteTransaction.Note.Substring(ORDER_NOTE_TRANSACTION_ID.Length);
-							if (!string.IsNullOrWhiteSpace(manomasOrderId))
+							var manomanoOrderId = orderNoteTransaction.Note.Substring(ORDER_NOTE_TRANSACTION_ID.Length);
+							if (!string.IsNullOrWhiteSpace(manomanoOrderId))
 							{
 								var trackingNumber = "";
 								var shipmentTracker = this._shipmentService.GetShipmentTracker(shipment);
@@ -237,7 +237,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 								}
 
 								var trackOrderingInfo = new StringBuilder();
-								trackOrderingInfo.Append($"manomano_order_id={manomasOrderId}");
+								trackOrderingInfo.Append($"manomano_order_id={manomanoOrderId}");
 								if (!string.IsNullOrWhiteSpace(shipment.TrackingNumber))
 								{
 									trackOrderingInfo.Append($"&tracking_code={shipment.TrackingNumber.Trim()}");
@@ -286,7 +286,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 								var updateOk = ManoManoHelper.CreateShipping(manoManoSettings, trackOrderingInfo.ToString(), out errorMsg);
 								if (updateOk == null || !string.IsNullOrWhiteSpace(errorMsg))
 								{
-									var msg = $"Ordering Shipping failed Tracking:{shipment.TrackingNumber} for Manomano OrderID:{manomasOrderId} Message:{errorMsg}";
+									var msg = $"Ordering Shipping failed Tracking:{shipment.TrackingNumber} for Manomano OrderID:{manomanoOrderId} Message:{errorMsg}";
 									if (this.showDebugInfo)
 										this.Log(msg);
 									this.LogAndWriteToLog(msg);
@@ -308,7 +308,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				}
 			}
 
-			foreach (var manomanoShipment in manomanoCustomShipments.ToList())
+			foreach (var manomanoShipment in manomanoCustomShipments)
 			{
 				//for tracking number
 				var shipment = shipments.FirstOrDefault(es => es.Id == manomanoShipment.ShipmentId);
@@ -335,7 +335,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			return true;
 		}
 
-		private bool ProcessManoManoCanceling(Store store)
+		private bool ProcessManoManoAccepting(Store store)
 		{
 			if (store == null)
 				return false;
@@ -401,7 +401,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 
 		//customer
 
-		private Customer GetCustomerByManoManomAccount(string email, int storeId)
+		private Customer GetCustomerByManoManoAccount(string email, int storeId)
 		{
 			if (string.IsNullOrWhiteSpace(email))
 				return null;
@@ -596,11 +596,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			decimal price = 0;
 			if (!string.IsNullOrWhiteSpace(orderItem.price))
 			{
-				decimal priceValue = 0;
-				if (decimal.TryParse(orderItem.price, NumberStyles.Any, CultureInfo.InvariantCulture, out priceValue))
-				{
-					price = priceValue;
-				}
+				decimal.TryParse(orderItem.price, NumberStyles.Any, CultureInfo.InvariantCulture, out price);
 			}
 
 			this.Log(string.Format("Create new product SKU: {0} Price: {1}", productSKU, price));
@@ -614,15 +610,15 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				productTitle = "NopTemp";
 				price = 0;
 
-				var vproduct = this._productRepository.Table.OrderBy(x => x.Id).FirstOrDefault(p => p.Deleted == false && p.Sku == productSKU);
-				if (vproduct != null)
+				var virtualProduct = this._productRepository.Table.OrderBy(x => x.Id).FirstOrDefault(p => p.Deleted == false && p.Sku == productSKU);
+				if (virtualProduct != null)
 				{
-					this.Log(string.Format("Virtual product SKU: {0} key #{1}", productSKU, vproduct.Id));
-					return vproduct;
+					this.Log(string.Format("Virtual product SKU: {0} key #{1}", productSKU, virtualProduct.Id));
+					return virtualProduct;
 				}
 			}
 			this.Log(string.Format("Create new product SKU: {0} Price: {1}", productSKU, price));
-			var product2 = new Product
+			var newProduct = new Product
 			{
 				Sku = productSKU,
 				Name = productTitle,
@@ -636,14 +632,14 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				UpdatedOnUtc = DateTime.UtcNow,
 				IsShipEnabled = true
 			};
-			this._productRepository.Insert(product2);
+			this._productRepository.Insert(newProduct);
 			this._cacheManager.RemoveByPrefix(PRODUCT_PICTURE_MODEL_KEY);
 
 			//event notification
-			this._eventPublisher.EntityInserted(product2);
+			this._eventPublisher.EntityInserted(newProduct);
 
-			this.Log(string.Format("Created new product id: {0}", product2.Id));
-			return product2;
+			this.Log(string.Format("Created new product id: {0}", newProduct.Id));
+			return newProduct;
 		}
 
 		#endregion
@@ -719,7 +715,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					return true;
 				}
 
-				var manomastNopOrderDic =
+				var manomanoNopOrderDic =
 					this.GetManoManoToNopMappingsForOrdersList(lastOrders.datas.Select(a => a.order_ref).Distinct().ToList());
 
 				foreach (var manomanoOrder in lastOrders.datas)
@@ -764,7 +760,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					this.StpOrderStatus(manomanoOrder, out orderStatus, out paymentStatus, out shippingStatus);
 
 
-					var existOrder = manomastNopOrderDic.ContainsKey(manomanoOrder.order_ref) ? manomastNopOrderDic[manomanoOrder.order_ref] : null;
+					var existOrder = manomanoNopOrderDic.ContainsKey(manomanoOrder.order_ref) ? manomanoNopOrderDic[manomanoOrder.order_ref] : null;
 					if (existOrder != null)
 					{
 						if (this.showDebugInfo)
@@ -821,7 +817,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 					{
 						email = string.IsNullOrEmpty(manoManoSettings.VirtualEmailAddress) ? "user@example.com" : manoManoSettings.VirtualEmailAddress.Trim();
 						this.Log($"Find Customer by Virtual: {email}");
-						customer = this.GetCustomerByManoManomAccount(email, store.Id);
+						customer = this.GetCustomerByManoManoAccount(email, store.Id);
 					}
 					else
 					{
@@ -853,7 +849,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 						customer = this._customerService.GetCustomerByEmail(email);
 						if (customer == null)
 						{
-							customer = this.GetCustomerByManoManomAccount(email, store.Id);
+							customer = this.GetCustomerByManoManoAccount(email, store.Id);
 						}
 					}
 
@@ -1019,22 +1015,14 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 								decimal priceValue = decimal.Zero;
 								if (!string.IsNullOrWhiteSpace(orderItem.price))
 								{
-									decimal priceTempValue = decimal.Zero;
-									if (decimal.TryParse(orderItem.price, NumberStyles.Any, CultureInfo.InvariantCulture, out priceTempValue))
-									{
-										priceValue = priceTempValue;
-									}
+									decimal.TryParse(orderItem.price, NumberStyles.Any, CultureInfo.InvariantCulture, out priceValue);
 								}
 
 
 								int quantityValue = 0;
 								if (!string.IsNullOrWhiteSpace(orderItem.quantity))
 								{
-									int quantityTempValue = 0;
-									if (int.TryParse(orderItem.quantity, NumberStyles.Any, CultureInfo.InvariantCulture, out quantityTempValue))
-									{
-										quantityValue = quantityTempValue;
-									}
+									int.TryParse(orderItem.quantity, NumberStyles.Any, CultureInfo.InvariantCulture, out quantityValue);
 								}
 
 								var priceInclTaxValue = priceValue * quantityValue;
@@ -1069,7 +1057,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 																												"<br />", true, true, true, true, true);
 								}
 
-								var orderItem2 = new OrderItem
+								var nopOrderItem = new OrderItem
 								{
 									OrderItemGuid = Guid.NewGuid(),
 									Order = order,
@@ -1091,14 +1079,14 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 									RentalStartDateUtc = null,
 									RentalEndDateUtc = null,
 								};
-								order.OrderItems.Add(orderItem2);
+								order.OrderItems.Add(nopOrderItem);
 								this._orderService.UpdateOrder(order);
 
 								//inventory
 								try
 								{
 									var productService = EngineContext.Current.Resolve<ProductService>();
-									productService.AdjustInventory(product, -orderItem2.Quantity, "", "");
+									productService.AdjustInventory(product, -nopOrderItem.Quantity, "", "");
 									this.Log(string.Format("Order Item SKU: {0} DecreaseProductStockQuantity OK", orderItem.sku));
 								}
 								catch (Exception exc)
@@ -1127,7 +1115,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 						this._genericAttributeService.SaveAttribute<bool>(order, "ManoManoOrderProcessed", true);
 					}
 
-					manomastNopOrderDic.Add(manomanoOrder.order_ref, order);
+					manomanoNopOrderDic.Add(manomanoOrder.order_ref, order);
 
 
 				} //end for loop
@@ -1213,10 +1201,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 
 				if (manomanoOrderNopOrders.Any())
 				{
-					var sql3 = @"SELECT o.* FROM""Order"" AS o" +
-									" WHERE o.\"Id\" in(" + string.Join<int>(",", manomanoOrderNopOrders.Select(o => o.OrderId).ToArray()) + ");";
+					var ordersSql = @"SELECT o.* FROM""Order"" AS o" +
+									" WHERE o.\"Id\" in(" + string.Join<int>(",", manomanoOrderNopOrders.Select(o => o.OrderId)) + ");";
 
-					var orders = this._dbContext.EntityFromSql<Order>(sql3).ToList();
+					var orders = this._dbContext.EntityFromSql<Order>(ordersSql).ToList();
 
 					foreach (var mapping in manomanoOrderNopOrders)
 					{
@@ -1429,10 +1417,10 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				{
 					decimal.TryParse(orderItem.price, NumberStyles.Any, CultureInfo.InvariantCulture, out priceInclTaxValue);
 				}
-				var quantitytValue = 0;
+				var quantityValue = 0;
 				if(!string.IsNullOrWhiteSpace(orderItem.quantity))
 				{
-					int.TryParse(orderItem.quantity, NumberStyles.Any, CultureInfo.InvariantCulture, out quantitytValue);
+					int.TryParse(orderItem.quantity, NumberStyles.Any, CultureInfo.InvariantCulture, out quantityValue);
 				}
 
 
@@ -1440,13 +1428,13 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				if (!string.IsNullOrWhiteSpace(orderItem.vat_rate) &&
 				decimal.TryParse(orderItem.vat_rate, NumberStyles.Any, CultureInfo.InvariantCulture, out vat))
 				{
-					var priceInclTax = Math.Round(priceInclTaxValue * quantitytValue, 2);
+					var priceInclTax = Math.Round(priceInclTaxValue * quantityValue, 2);
 					var priceExclTax = Math.Round(priceInclTax / (decimal.One + vat / 100), 2);
 					orderSubTotalExclTaxValue = orderSubTotalExclTaxValue + priceExclTax;
 					orderTaxTotal = orderTaxTotal + priceInclTax - priceExclTax;
 				}
 				else
-					orderSubTotalExclTaxValue = orderSubTotalExclTaxValue + Math.Round(priceInclTaxValue * quantitytValue, 2);
+					orderSubTotalExclTaxValue = orderSubTotalExclTaxValue + Math.Round(priceInclTaxValue * quantityValue, 2);
 
 				if (!string.IsNullOrWhiteSpace(orderItem.shipping_vat_rate) && shippingTaxValue == decimal.Zero)
 				{
@@ -1569,12 +1557,12 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			if (string.IsNullOrWhiteSpace(orderRef))
 				return false;
 
-			var _manomanoSettings = this._settingService.LoadSetting<ManoManoSettings>(order.StoreId);
-			if (!_manomanoSettings.Enabled)
+			var manomanoSettings = this._settingService.LoadSetting<ManoManoSettings>(order.StoreId);
+			if (!manomanoSettings.Enabled)
 				return false;
 
 			string errorMsg = "";
-			var updateOk = ManoManoHelper.RefuseOrder(_manomanoSettings, orderRef, out errorMsg);
+			var updateOk = ManoManoHelper.RefuseOrder(manomanoSettings, orderRef, out errorMsg);
 			if (updateOk == null || !string.IsNullOrWhiteSpace(errorMsg))
 			{
 				var msg = $"Ordering Error with Refuse for Manomano OrderID:{orderRef} Message:{errorMsg}";
@@ -1600,15 +1588,15 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 			if (string.IsNullOrWhiteSpace(orderRef))
 				return false;
 
-			var _manomanoSettings = this._settingService.LoadSetting<ManoManoSettings>(order.StoreId);
-			if (!_manomanoSettings.Enabled)
+			var manomanoSettings = this._settingService.LoadSetting<ManoManoSettings>(order.StoreId);
+			if (!manomanoSettings.Enabled)
 				return false;
 
 			var trackOrderingInfo = new StringBuilder();
 			trackOrderingInfo.Append($"manomano_order_id={orderRef}");
 
 			string errorMsg = "";
-			var updateOk = ManoManoHelper.RefundOrder(_manomanoSettings, trackOrderingInfo.ToString(), out errorMsg);
+			var updateOk = ManoManoHelper.RefundOrder(manomanoSettings, trackOrderingInfo.ToString(), out errorMsg);
 			if (updateOk == null || !string.IsNullOrWhiteSpace(errorMsg))
 			{
 				var msg = $"Ordering Error with Refuse for Manomano OrderID:{orderRef} Message:{errorMsg}";
@@ -1644,7 +1632,7 @@ namespace MelveVo.Plugin.Misc.ManoManoConnector.Services
 				this.Log($"Process orders for store #{store.Name} result #{result}");
 
 				this.Log($"Start running canceling for store #{store.Name}");
-				result = this.ProcessManoManoCanceling(store);
+				result = this.ProcessManoManoAccepting(store);
 				if (!result)
 					success = false;
 				this.Log($"Process canceling for store #{store.Name} result #{result}");
