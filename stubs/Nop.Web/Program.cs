@@ -1,5 +1,5 @@
 // Stand-in for nopCommerce 4.20's Nop.Web host: creates and seeds the store's database, loads the plug-in,
-// runs the schedule tasks, and answers the admin pages that the plug-in's jobs start from (as JSON).
+// runs the schedule tasks, and answers, as JSON, the nopCommerce admin pages that install the plug-in, list, ship and cancel orders.
 using System;
 using System.IO;
 using System.Linq;
